@@ -1,0 +1,20 @@
+using System;
+using System.Management;
+using Microsoft.Win32;
+using Syble.DeviceUtility;
+
+namespace SybleLocalDiskDevice
+{
+    public struct LogicalDiskInfo
+    {
+        public string SerialNumb;
+        public string Name;
+        public DeviceType Type;
+        public void Init()
+        {
+            SerialNumb = null;
+            Name = null;
+            Type = DeviceType.Unknown;
+        }
+    }
+}
