@@ -47,5 +47,29 @@ namespace SybleLocalDiskDevice.Tests
             Assert.Equal(new string[] { "txt", "docx" }, device.Extensions);
             Assert.True(device.SyncDelete);
         }
+
+        [Fact]
+        public void RootPathIsConfiguredWithItsVolume()
+        {
+            string parent = Path.Combine(Path.GetTempPath(), "syble-" + Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(parent, "root");
+            DeviceConfigContract contract = new DeviceConfigContract();
+            Assert.True(contract.SetConfigInfo("RootPath", folder));
+            Assert.True(Directory.Exists(folder));
+            Directory.Delete(parent, true);
+
+            LogicalDiskInfo volume = WindowsFileSystem.GetDeviceInfoByDeviceName(Path.GetPathRoot(folder).Trim('\\')).Value;
+            Assert.Equal(volume.Name, contract.DeviceID);
+            Assert.Equal(volume.SerialNumb, contract.SerialNumber);
+            ConfigSection section = new ConfigSection();
+            contract.ModifyConfigWithDeviceInfo(new DeviceConfigService(section));
+            Assert.Equal(volume.Name, section.GetValue("ID"));
+            Assert.Equal(volume.SerialNumb, section.GetValue("SerialNumber"));
+
+            LogicalDiskInfo again = WindowsFileSystem.GetDeviceInfoBySerialNumber(volume.SerialNumb).Value;
+            Assert.Equal(volume.Name, again.Name);
+            Assert.Equal(volume.Type, again.Type);
+            Assert.Null(WindowsFileSystem.GetDeviceInfoBySerialNumber("NOSERIAL"));
+        }
     }
 }
