@@ -93,20 +93,27 @@ namespace SybleLocalDiskDevice
                 {
                     return false;
                 }
+                string orgName = node.Name;
                 if (!node.Rename(name))
                 {
                     return false;
                 }
                 string newPath = node.GetNodePath(PathSeparator);
+                bool moved;
                 if (node.IsFile)
                 {
-                    MoveFile(originalPath, newPath);
+                    moved = MoveFile(originalPath, newPath) != null;
                 }
                 else
                 {
                     MoveDirectory(originalPath, newPath);
+                    moved = !Directory.Exists(WindowsFileSystem.GetFullPath(Path, originalPath));
                 }
-                return true;
+                if (!moved)
+                {
+                    node.Rename(orgName);
+                }
+                return moved;
             }
             catch (Exception)
             {
@@ -219,8 +226,19 @@ namespace SybleLocalDiskDevice
                 lock (this)
                 {
                     StopWatch();
-                    file1.Delete();
-                    StartWatch();
+                    try
+                    {
+                        file1.Delete();
+                    }
+                    catch (Exception)
+                    {
+                        TreeCreateFile(file1.RelativePathWithName);
+                        throw;
+                    }
+                    finally
+                    {
+                        StartWatch();
+                    }
                 }
             }
         }
@@ -281,7 +299,6 @@ namespace SybleLocalDiskDevice
             {
                 return null;
             }
-            TreeRemoveFile(orgPath);
             try
             {
                 string fileToMove = WindowsFileSystem.GetFullPath(Path, orgPath);
@@ -304,6 +321,7 @@ namespace SybleLocalDiskDevice
             {
                 return null;
             }
+            TreeRemoveFile(orgPath);
             IFile newFile = TreeCreateFile(destPath);
             if (newFile == null)
             {
@@ -323,8 +341,7 @@ namespace SybleLocalDiskDevice
             }
             try
             {
-                foreach (string file in Directory.GetFiles(path, "*.*",
-                    TopDirectoryOnly ? System.IO.SearchOption.TopDirectoryOnly : System.IO.SearchOption.AllDirectories))
+                foreach (string file in Directory.GetFiles(path, "*.*", System.IO.SearchOption.TopDirectoryOnly))
                 {
                     if(string.IsNullOrEmpty(file))
                     {
@@ -336,6 +353,13 @@ namespace SybleLocalDiskDevice
                     }
                     catch (Exception)
                     {
+                    }
+                }
+                if (!TopDirectoryOnly)
+                {
+                    foreach (string dir in Directory.GetDirectories(path))
+                    {
+                        RefreshTreeDirectoryWithFileSystem(dir);
                     }
                 }
             }
@@ -378,17 +402,23 @@ namespace SybleLocalDiskDevice
             }
             if (!SyncDelete)
                 return;
-            TreeRemovePath(path);
             string fullPath = WindowsFileSystem.GetFullPath(Path, path);
             if (Directory.Exists(fullPath))
             {
                 lock (this)
                 {
                     StopWatch();
-                    Directory.Delete(fullPath, true);
-                    StartWatch();
+                    try
+                    {
+                        Directory.Delete(fullPath, true);
+                    }
+                    finally
+                    {
+                        StartWatch();
+                    }
                 }
             }
+            TreeRemovePath(path);
         }
         protected string GetRelativePathWithExtentionSetting(string filename)
         {

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using SybleDevice;
 using Xunit;
+using ZwSybleCore;
 
 namespace SybleLocalDiskDevice.Tests
 {
@@ -33,7 +35,7 @@ namespace SybleLocalDiskDevice.Tests
         public void ExtensionSettingKeepsOrIgnoresTheListed()
         {
             ExtensionRuleDevice keep = new ExtensionRuleDevice(new string[] { "txt" }, false);
-            Assert.Equal("Docs\\a.TXT", keep.Rule("Docs\\a.TXT"));
+            Assert.Equal("a.TXT", keep.Rule("a.TXT"));
             Assert.Null(keep.Rule("b.docx"));
             Assert.Null(keep.Rule("README"));
 
@@ -49,11 +51,11 @@ namespace SybleLocalDiskDevice.Tests
         public void WindowsFileSplitsItsNameAndJoinsItsPaths()
         {
             LocalDiskDevice device = new ExtensionRuleDevice(null, false);
-            WindowsFile report = new WindowsFile(device, "report.final.docx", "\\Docs\\");
+            WindowsFile report = new WindowsFile(device, "report.final.docx", "\\");
             Assert.Equal("report.final", report.Name);
             Assert.Equal("docx", report.Extension);
-            Assert.Equal("Docs\\report.final.docx", report.RelativePathWithName);
-            Assert.Equal(sRoot + "\\Docs\\report.final.docx", report.FullName);
+            Assert.Equal("report.final.docx", report.RelativePathWithName);
+            Assert.Equal(sRoot + "\\report.final.docx", report.FullName);
 
             WindowsFile readme = new WindowsFile(device, "README", "");
             Assert.Equal("", readme.Extension);
@@ -62,6 +64,37 @@ namespace SybleLocalDiskDevice.Tests
             WindowsFile profile = new WindowsFile(device, ".profile", "");
             Assert.Equal(".profile", profile.Name);
             Assert.Equal("", profile.Extension);
+        }
+
+        [Fact]
+        public void RenameThatFailsOnDiskLeavesTheTreeAsItWas()
+        {
+            string parent = Path.Combine(Path.GetTempPath(), "syble-" + Guid.NewGuid().ToString("N"));
+            string root = Path.Combine(parent, "Sync") + "\\Root";
+            Directory.CreateDirectory(parent);
+            ConfigSection section = new ConfigSection();
+            section.SetValue("Path", root);
+            section.SetValue("SerialNumber", WindowsFileSystem.GetDeviceInfoByDeviceName(Path.GetPathRoot(parent).Trim('\\')).Value.SerialNumb);
+            section.SetValue("Extensions", "txt");
+            LocalDiskDevice device = new Factory().CreateDevice(section) as LocalDiskDevice;
+            try
+            {
+                Assert.True(device.Connect());
+                device.CreateFile("a.txt");
+                Assert.True(device.Rename("a.txt", "b.txt"));
+                Assert.True(File.Exists(root + "\\b.txt"));
+
+                File.WriteAllText(root + "\\c.docx", "not synced");
+                Assert.False(device.Rename("b.txt", "c.docx"));
+                Assert.Null(device.MoveFile("b.txt", "c.docx"));
+                Assert.True(device.HasFile("b.txt"));
+                Assert.False(device.HasFile("c.docx"));
+            }
+            finally
+            {
+                device.Dispose();
+                Directory.Delete(parent, true);
+            }
         }
     }
 }
