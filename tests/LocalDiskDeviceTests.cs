@@ -35,7 +35,7 @@ namespace SybleLocalDiskDevice.Tests
         public void ExtensionSettingKeepsOrIgnoresTheListed()
         {
             ExtensionRuleDevice keep = new ExtensionRuleDevice(new string[] { "txt" }, false);
-            Assert.Equal("a.TXT", keep.Rule("a.TXT"));
+            Assert.Equal("Docs\\a.TXT", keep.Rule("Docs\\a.TXT"));
             Assert.Null(keep.Rule("b.docx"));
             Assert.Null(keep.Rule("README"));
 
@@ -51,11 +51,11 @@ namespace SybleLocalDiskDevice.Tests
         public void WindowsFileSplitsItsNameAndJoinsItsPaths()
         {
             LocalDiskDevice device = new ExtensionRuleDevice(null, false);
-            WindowsFile report = new WindowsFile(device, "report.final.docx", "\\");
+            WindowsFile report = new WindowsFile(device, "report.final.docx", "\\Docs\\");
             Assert.Equal("report.final", report.Name);
             Assert.Equal("docx", report.Extension);
-            Assert.Equal("report.final.docx", report.RelativePathWithName);
-            Assert.Equal(sRoot + "\\report.final.docx", report.FullName);
+            Assert.Equal("Docs\\report.final.docx", report.RelativePathWithName);
+            Assert.Equal(sRoot + "\\Docs\\report.final.docx", report.FullName);
 
             WindowsFile readme = new WindowsFile(device, "README", "");
             Assert.Equal("", readme.Extension);
