@@ -216,23 +216,23 @@ namespace SybleLocalDiskDevice
             {
                 return;
             }
-            IFile file1 = base.TreeRemoveFile(file);
-            if (file1 == null)
+            IFile removedFile = base.TreeRemoveFile(file);
+            if (removedFile == null)
             {
                 return;
             }
-            if (file1.Exists)
+            if (removedFile.Exists)
             {
                 lock (this)
                 {
                     StopWatch();
                     try
                     {
-                        file1.Delete();
+                        removedFile.Delete();
                     }
                     catch (Exception)
                     {
-                        TreeCreateFile(file1.RelativePathWithName);
+                        TreeCreateFile(removedFile.RelativePathWithName);
                         throw;
                     }
                     finally

@@ -14,7 +14,7 @@ namespace SybleDeviceConfiger
     public
     partial class DeviceConfigContract : IDeviceConfigContract, ISerializable
     {
-        internal static string sDriverGUDI = "{deb0799e-216a-4ded-89c4-9cf49e30aa0d}";
+        internal static string sDriverGUID = "{deb0799e-216a-4ded-89c4-9cf49e30aa0d}";
 
         private string m_ID = null;
         private string m_SerialNumb = null;
@@ -44,7 +44,7 @@ namespace SybleDeviceConfiger
         public
         string AssemblyGUID
         {
-            get { return sDriverGUDI; }
+            get { return sDriverGUID; }
         }
 
         public

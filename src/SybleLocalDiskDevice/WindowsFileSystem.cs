@@ -69,16 +69,16 @@ namespace SybleLocalDiskDevice
                 }
 
                 // 显示声明的写权限优先级高于继承的权限
-                bool allwoedInlineResult = (queryRight == (allowedInlineRights & queryRight));
+                bool allowedInlineResult = (queryRight == (allowedInlineRights & queryRight));
                 bool deniedInlineResult = ((deniedInlineRights & queryRight) != 0);
 
-                bool allwoedResult = (queryRight == (allowedInheritedRights & queryRight));
+                bool allowedResult = (queryRight == (allowedInheritedRights & queryRight));
                 bool deniedResult = ((deniedInheritedRights & queryRight) != 0);
 
                 if (deniedInlineResult) { return false; }
-                if(allwoedInlineResult) { return true; }
+                if(allowedInlineResult) { return true; }
                 if (deniedResult) { return false; }
-                if (allwoedResult) { return true; }
+                if (allowedResult) { return true; }
 
                 return false;
             }
@@ -186,25 +186,25 @@ namespace SybleLocalDiskDevice
 
             info.Init();
 
-            object resultString = mo.GetPropertyValue("VolumeSerialNumber");
-            if (resultString != null)
+            object propValue = mo.GetPropertyValue("VolumeSerialNumber");
+            if (propValue != null)
             {
-                info.SerialNumb = resultString.ToString();
+                info.SerialNumb = propValue.ToString();
             }
 
-            resultString = mo.GetPropertyValue("Name");
-            if (resultString != null)
+            propValue = mo.GetPropertyValue("Name");
+            if (propValue != null)
             {
-                info.Name = resultString as string;
+                info.Name = propValue as string;
             }
 
-            resultString = mo.GetPropertyValue("DriveType");
+            propValue = mo.GetPropertyValue("DriveType");
 
             try
             {
-                if (resultString != null && Enum.IsDefined(typeof(DeviceType), (int)(uint)resultString))
+                if (propValue != null && Enum.IsDefined(typeof(DeviceType), (int)(uint)propValue))
                 {
-                    info.Type = (DeviceType)Enum.ToObject(typeof(DeviceType), (uint)resultString);
+                    info.Type = (DeviceType)Enum.ToObject(typeof(DeviceType), (uint)propValue);
                 }
             }
             catch (System.Exception) 
