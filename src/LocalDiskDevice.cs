@@ -314,7 +314,7 @@ namespace SybleLocalDiskDevice
                     {
                         System.IO.Directory.CreateDirectory(destDir);
                     }
-                    System.IO.File.Move(fileToMove, WindowsFileSystem.GetFullPath(Path, destPath));
+                    System.IO.File.Move(fileToMove, destName);
                 }
             }
             catch (Exception)
@@ -322,12 +322,7 @@ namespace SybleLocalDiskDevice
                 return null;
             }
             TreeRemoveFile(orgPath);
-            IFile newFile = TreeCreateFile(destPath);
-            if (newFile == null)
-            {
-                return null;
-            }
-            return newFile;
+            return TreeCreateFile(destPath);
         }
         protected void RefreshTreeDirectoryWithFileSystem(string path)
         {

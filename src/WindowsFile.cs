@@ -202,7 +202,7 @@ namespace SybleLocalDiskDevice
                 {
                     Directory.CreateDirectory(dir);
                 }
-                File.Create(FullName).Close();
+                File.Create(fullName).Close();
             }
             return this;
         }

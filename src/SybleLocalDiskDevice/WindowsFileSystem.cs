@@ -34,10 +34,10 @@ namespace SybleLocalDiskDevice
             {
                 if (security == null) { return false; }
 
-                FileSystemRights allowedInheritedRights = (FileSystemRights)0;
-                FileSystemRights deniedInheritedRights = (FileSystemRights)0;
-                FileSystemRights allowedInlineRights = (FileSystemRights)0;
-                FileSystemRights deniedInlineRights = (FileSystemRights)0;
+                FileSystemRights allowedInheritedRights = 0;
+                FileSystemRights deniedInheritedRights = 0;
+                FileSystemRights allowedInlineRights = 0;
+                FileSystemRights deniedInlineRights = 0;
 
                 AuthorizationRuleCollection rules =
                     security.GetAccessRules(true, true, typeof(NTAccount));
@@ -204,7 +204,7 @@ namespace SybleLocalDiskDevice
             {
                 if (propValue != null && Enum.IsDefined(typeof(DeviceType), (int)(uint)propValue))
                 {
-                    info.Type = (DeviceType)Enum.ToObject(typeof(DeviceType), (uint)propValue);
+                    info.Type = (DeviceType)(uint)propValue;
                 }
             }
             catch (System.Exception) 
