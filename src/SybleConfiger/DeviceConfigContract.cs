@@ -1,5 +1,4 @@
 using System;
-using System.Net.Sockets;
 using System.IO;
 using System.Collections.Generic;
 using System.Security.Permissions;

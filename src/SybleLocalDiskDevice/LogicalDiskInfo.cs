@@ -1,8 +1,3 @@
-using System;
-using System.Management;
-using Microsoft.Win32;
-using Syble.DeviceUtility;
-
 namespace SybleLocalDiskDevice
 {
     public struct LogicalDiskInfo
