@@ -280,7 +280,7 @@ namespace SybleLocalDiskDevice
         }
         protected void CreateFileWithExtSetting(string path)
         {
-            path = GetRelativePathWithExtentionSetting(path);
+            path = GetRelativePathWithExtensionSetting(path);
             if (String.IsNullOrEmpty(path) || !IsThisTheFileTypeICare(path))
             {
                 return;
@@ -415,7 +415,7 @@ namespace SybleLocalDiskDevice
             }
             TreeRemovePath(path);
         }
-        protected string GetRelativePathWithExtentionSetting(string filename)
+        protected string GetRelativePathWithExtensionSetting(string filename)
         {
             if (String.IsNullOrEmpty(filename))
             {
@@ -455,9 +455,9 @@ namespace SybleLocalDiskDevice
                 return null;
             }
         }
-        protected string GetRelativePathWithExtentionFilter(string filename)
+        protected string GetRelativePathWithExtensionFilter(string filename)
         {
-            return GetRelativePathWithExtentionSetting(filename);
+            return GetRelativePathWithExtensionSetting(filename);
         }
         protected void OnFileSystemError(object sender, ErrorEventArgs e)
         {
@@ -536,7 +536,7 @@ namespace SybleLocalDiskDevice
         {
             try
             {
-                string shortName = GetRelativePathWithExtentionFilter(e.FullPath);
+                string shortName = GetRelativePathWithExtensionFilter(e.FullPath);
                 if (shortName == null)
                 {
                     shortName = WindowsFileSystem.GetRelativePath(Path, e.FullPath);
@@ -601,7 +601,7 @@ namespace SybleLocalDiskDevice
         {
             try
             {
-                string shortName = GetRelativePathWithExtentionFilter(e.FullPath);
+                string shortName = GetRelativePathWithExtensionFilter(e.FullPath);
                 if (shortName == null)
                 {
                     return;

@@ -19,7 +19,7 @@ namespace SybleLocalDiskDevice.Tests
 
             public string Rule(string name)
             {
-                return GetRelativePathWithExtentionSetting(sRoot + "\\" + name);
+                return GetRelativePathWithExtensionSetting(sRoot + "\\" + name);
             }
         }
 
